@@ -34,7 +34,7 @@ namespace TollXpertICDApiService
                     if (Helper.ConfigHelper.Config.IsSignApply.Equals(1))//Signature is Mandatory
                     {
                         X509Certificate2 MYCERT = new X509Certificate2(BankPublicKey);
-                        RSACryptoServiceProvider key = (RSACryptoServiceProvider)MYCERT.PublicKey.Key;
+                        RSA key = MYCERT.GetRSAPublicKey();
                         XmlDocument xmlDoc = new XmlDocument();
                         xmlDoc.XmlResolver = null;
                         xmlDoc.LoadXml(XmlData);

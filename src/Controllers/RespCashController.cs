@@ -178,7 +178,7 @@ namespace TollXpertICDApiService.Controllers
                 // current ticks.
                 var _nameSuffix = String.IsNullOrEmpty(exxData.t_id) ? DateTime.Now.Ticks.ToString() : exxData.t_id;
                 Common.WriteLog("SaveCashResp() " + excp.Message + ", Err" + _nameSuffix, false, 6);
-                clsCommon.SaveDataToXML("Err" + _nameSuffix, Result, "Notification");
+                clsCommon.SaveDataToXML("Err" + _nameSuffix, Result, "RespCash");
                 return this.BadRequest(excp.Message);
             }
 

@@ -128,7 +128,7 @@ namespace TollXpertICDApiService.Controllers
             {
                 var _nameSuffix = String.IsNullOrEmpty(exxData.t_id) ? DateTime.Now.Ticks.ToString() : exxData.t_id;
                 Common.WriteLog("SaveRespListParticipant() " + _errTag + " xml tag not found, IVT" + _nameSuffix, false, 8);
-                clsCommon.SaveDataToXML("IVT" + _nameSuffix, Result, "HeartBeat");
+                clsCommon.SaveDataToXML("IVT" + _nameSuffix, Result, "ListParticipant");
                 return BadRequest(_errTag + " xml tag not found");
             }
 

@@ -159,10 +159,10 @@ namespace TollXpertICDApiService.Controllers
                         }
 
                         // Tags are parsed and stored only when respCode is 0 and BlkFileInDB is
-                        // "1". Otherwise a valid reply is either filed as raw XML under DIFF
-                        // (BlkFileInDB "0") or passed to SaveBlacklistData without Tags, which
+                        // 1. Otherwise a valid reply is either filed as raw XML under DIFF
+                        // (BlkFileInDB 0) or passed to SaveBlacklistData without Tags, which
                         // writes only the header row.
-                        if (IsSign && isOk && clsCommon.BlkFileInDB.Equals("1"))
+                        if (IsSign && isOk && ConfigHelper.Config.BlkFileInDB.Equals(1))
                         {
                             // Deferred LINQ: every enumeration re-reads xResp and builds new
                             // Exceptions and Tag objects. Values set on one pass, such as
@@ -201,7 +201,7 @@ namespace TollXpertICDApiService.Controllers
                         {
                             if (IsSign)
                             {
-                                if (clsCommon.BlkFileInDB.Equals("0"))
+                                if (ConfigHelper.Config.BlkFileInDB.Equals(0))
                                 {
                                     var taskPath = clsCommon.CCHBLACKLISTFILEPATH + ConfigHelper.Config.Seperator + "DIFF";
                                     string _ErrFilePrefix = "DIFF" + DateTime.Now.Ticks.ToString();

@@ -72,9 +72,8 @@ namespace TollXpertICDApiService.Controllers
                     }
                     else { IsSign = false; sElement = "Head"; }
 
-                    // Elements() never returns null, so this else runs only when IsSign is already
-                    // false. sElement then reads VehicleDetails even when Head was the missing
-                    // element.
+                    // Elements() never returns null, so a missing Head is what leaves IsSign false
+                    // here, and sElement keeps naming Head.
                     IEnumerable<XElement> AuditResult = xElement.Elements("AuditResults");
                     if ((AuditResult != null) && IsSign)
                     {
@@ -113,7 +112,7 @@ namespace TollXpertICDApiService.Controllers
                             }
                         }
                     }
-                    else { IsSign = false; sElement = "VehicleDetails"; }
+                    else if (IsSign) { IsSign = false; sElement = "VehicleDetails"; }
 
 
                 }

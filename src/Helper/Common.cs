@@ -5,7 +5,7 @@ namespace TollXpertICDApiService.Helper
 {
     public class Common
     {
-        public static void WriteLog(string message, bool IsSuccess, int OpertionType = 0)
+        public static void WriteLog(string message, bool IsSuccess = false, int OpertionType = 0)
         {
             try
             {
