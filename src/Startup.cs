@@ -27,6 +27,7 @@ namespace TollXpertICDApiService
             Config.BlkFileInDB = Convert.ToInt32(Config.Configuration.GetSection("BlkFileInDB").Value.Trim());
             Config.IsSignApply = Convert.ToInt32(Config.Configuration.GetSection("IsSignApply").Value.Trim());
             Config.Seperator = RuntimeInformation.IsOSPlatform(OSPlatform.Linux) ? "/" : "\\";
+            Config.IsLinux = RuntimeInformation.IsOSPlatform(OSPlatform.Linux);
             Config.ServerConString = string.Format(Config.ServerConString, "DB_USER_PLACEHOLDER", "DB_PASSWORD_PLACEHOLDER");
 
             clsCommon.LogPath = Config.Drive + Config.Seperator + "TollXpert" + Config.Seperator + "Log" + Config.Seperator + "ICDApi2.5";

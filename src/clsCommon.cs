@@ -37,6 +37,7 @@ namespace TollXpertICDApiService
                         RSA key = MYCERT.GetRSAPublicKey();
                         XmlDocument xmlDoc = new XmlDocument();
                         xmlDoc.XmlResolver = null;
+                        xmlDoc.PreserveWhitespace = true;
                         xmlDoc.LoadXml(XmlData);
                         SignedXml signedXml = new SignedXml(xmlDoc);
                         XmlNodeList nodeList = xmlDoc.GetElementsByTagName("Signature");
@@ -104,8 +105,9 @@ namespace TollXpertICDApiService
                 System.IO.File.WriteAllText(filePath, Data);
             }
 
-            catch
+            catch (Exception ex)
             {
+                Common.WriteLog("SaveBlacklistDataToXML() " + ex.Message, false, WriteLogType.Pullerrtask);
             }
         }
         public static void GetConfiguration()

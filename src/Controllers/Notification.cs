@@ -138,7 +138,7 @@ namespace TollXpertICDApiService.Controllers
                 if (isValidFlag)
                 {
                     var vehicleDetail = xdoc.Elements("Notify").Descendants("Vehicle").Descendants("VehicleDetails");
-                    if (vehicleDetail != null & isValidFlag == true)
+                    if (vehicleDetail.Any() & isValidFlag == true)
                     {
                         // With no Detail elements the vehicle fields keep their empty defaults and
                         // the message is still stored. A later Detail with the same name
@@ -182,9 +182,8 @@ namespace TollXpertICDApiService.Controllers
                 return BadRequest(excp.Message);
             }
 
-            // The save result does not change the reply. A database failure is logged and archived
-            // inside the save, and the sender still gets 202.
-            if (isValidFlag) { SaveNoticationData(exxData, Result); }
+            // A database failure is logged and archived inside the save, and the sender gets 400.
+            if (isValidFlag) { if (!SaveNoticationData(exxData, Result)) { return BadRequest("data not saved"); } }
             else
             {
                 var _nameSuffix = String.IsNullOrEmpty(exxData.t_id) ? DateTime.Now.Ticks.ToString() : exxData.t_id;

@@ -149,7 +149,7 @@ namespace TollXpertICDApiService.Controllers
                 if (isValidFlag)
                 {
                     var vehicleDetail = xdoc.Elements("Resp").Descendants("VehicleDetails");
-                    if (vehicleDetail != null & isValidFlag == true)
+                    if (vehicleDetail.Any() & isValidFlag == true)
                     {
                         // Only VEHICLECLASS and REGNUMBER are read, matched case-insensitively,
                         // and a later duplicate overwrites an earlier one. A Detail missing its
@@ -182,9 +182,8 @@ namespace TollXpertICDApiService.Controllers
                 return this.BadRequest(excp.Message);
             }
 
-            // The save result does not change the reply. Database failures are logged and archived
-            // inside the save, and the sender still gets 202.
-            if (isValidFlag) { SaveRespCashData(exxData, Result); }
+            // Database failures are logged and archived inside the save, and the sender gets 400.
+            if (isValidFlag) { if (!SaveRespCashData(exxData, Result)) { return this.BadRequest("data not saved"); } }
             else
             {
                 var _nameSuffix = String.IsNullOrEmpty(exxData.t_id) ? DateTime.Now.Ticks.ToString() : exxData.t_id;

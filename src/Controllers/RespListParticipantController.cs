@@ -123,7 +123,7 @@ namespace TollXpertICDApiService.Controllers
                 return BadRequest(exc.Message);
             }
 
-            if (isValidFlag) { SaveResIssuerData(exxData, Result); }
+            if (isValidFlag) { if (!SaveResIssuerData(exxData, Result)) { return BadRequest("data not saved"); } }
             else
             {
                 var _nameSuffix = String.IsNullOrEmpty(exxData.t_id) ? DateTime.Now.Ticks.ToString() : exxData.t_id;
@@ -148,7 +148,7 @@ namespace TollXpertICDApiService.Controllers
                 int _execResult = 0;
 
                 // A participant without a name attribute makes Split throw. The whole list is then
-                // skipped and only logged.
+                // skipped, logged and answered 400.
                 foreach (IssuerList li in exep.IssuerLists)
                 {
                     sb.Append(string.Format("('{0}','{1}','{2}',{3},{4},'{5}',{6},'{7}',{8}),",
@@ -164,7 +164,8 @@ namespace TollXpertICDApiService.Controllers
                 }
 
                 // If every bank already exists or the list is empty, the count is 0. The message
-                // is then archived as DBErr and the status update is not run.
+                // is then archived as DBErr and the status update is not run, but that is no
+                // failure. A database error (-1) or an exception returns false.
                 if (_execResult > 0)
                 {
                     _returnFalg = true; Common.WriteLog("SaveResIssuerData() Total record save in missuerbank = " + _execResult.ToString(), true, 8);
@@ -174,6 +175,7 @@ namespace TollXpertICDApiService.Controllers
                 }
                 else
                 {
+                    _returnFalg = _execResult == 0;
                     var _nameSuffix = String.IsNullOrEmpty(exep.t_id) ? DateTime.Now.Ticks.ToString() : exep.t_id;
                     Common.WriteLog("SaveResIssuerData()DBErr" + _nameSuffix, false, 8);
                     clsCommon.SaveDataToXML("DBErr" + _nameSuffix, Result, "ListParticipant");

@@ -34,6 +34,8 @@ namespace TollXpertICDApiService.Controllers
                 // With no resolver, external DTDs and entities in the posted XML are not fetched
                 // while parsing.
                 xmlDoc.XmlResolver = null;
+                // White space is signed content, so it is kept for the signature check.
+                xmlDoc.PreserveWhitespace = true;
                 using (StreamReader reader = new StreamReader(Request.Body, Encoding.UTF8))
                 {
                     xmlDoc.LoadXml(reader.ReadToEndAsync().Result);
@@ -148,9 +150,9 @@ namespace TollXpertICDApiService.Controllers
                         exep.r_result = (string)ResLevel.Attribute("result");
                         exep.r_plazaId = (string)ResLevel.Attribute("plazaId");
 
-                        // A non-numeric respCode throws here, which goes to the catch block and
-                        // returns BadRequest with the body archived as "Err".
-                        if (Convert.ToInt32(exep.r_respCode).Equals(0))
+                        // A missing or non-numeric respCode throws here, which goes to the catch
+                        // block and returns BadRequest with the body archived as "Err".
+                        if (int.Parse(exep.r_respCode).Equals(0))
                         {
                             IsSuccessResp = true;
                             //Success Attributers
@@ -208,7 +210,7 @@ namespace TollXpertICDApiService.Controllers
                 if (IsValidFile & IsSuccessResp)
                 {
                     IEnumerable<XElement> VehicleDetailsLevel = pdoc.Elements("Resp").Descendants("Vehicle").Descendants("VehicleDetails");
-                    if (VehicleDetailsLevel != null & IsValidFile)
+                    if (VehicleDetailsLevel.Any() & IsValidFile)
                     {
                         foreach (XElement item in VehicleDetailsLevel.Elements("Detail"))
                         {
@@ -255,11 +257,11 @@ namespace TollXpertICDApiService.Controllers
                 // its "" default, so only respCode decides.
                 if (exep.r_respCode.Equals("299") || exep.r_respCode.Equals("217") || exep.rf_errCode.Equals("299") || exep.rf_errCode.Equals("217"))
                 {
-                    SaveResPayManualData(exep, Result);
+                    if (!SaveResPayManualData(exep, Result)) { return BadRequest("data not saved"); }
                 }
                 else
                 {
-                    SaveResPayData(exep, Result);
+                    if (!SaveResPayData(exep, Result)) { return BadRequest("data not saved"); }
                 }
             }
             else
@@ -270,7 +272,7 @@ namespace TollXpertICDApiService.Controllers
                 return BadRequest(missingResp + " tag not found");
             }
 
-            // The save result does not change the status returned here. Database failures are only
+            // A save that stored nothing has already answered 400. Database failures are also
             // logged and archived as "DBErr".
             return Accepted();
         }

@@ -16,6 +16,7 @@ namespace TollXpertICDApiService.Controllers
     public class RespQueryExceptionList : ControllerBase
     {
         private bool IsProcess = false;
+        private static readonly object IdLock = new object();
 
         [HttpPost]
         [Route("api/RespQueryExceptionList")]
@@ -138,10 +139,10 @@ namespace TollXpertICDApiService.Controllers
                         {
                             clsExep.r_respCode = (string)xResp.Attribute("respCode");
                             clsExep.r_result = (string)xResp.Attribute("result");
-                            // A respCode that is not an integer throws FormatException, which the
+                            // A missing respCode, or one that is not an integer, throws, which the
                             // catch below turns into an Err file and a 400. Only code 0 fills the
                             // count attributes; for other codes they keep their empty defaults.
-                            if (Convert.ToInt32(clsExep.r_respCode).Equals(0))
+                            if (int.Parse(clsExep.r_respCode).Equals(0))
                             {
                                 isOk = true;
                                 clsExep.r_msgNum = (string)xResp.Attribute("msgNum");
@@ -209,7 +210,7 @@ namespace TollXpertICDApiService.Controllers
                                 }
                                 else
                                 {
-                                    SaveBlacklistData(clsExep, Result);
+                                    if (!SaveBlacklistData(clsExep, Result)) { return BadRequest("data not saved"); }
                                 }
                             }
                         }
@@ -304,12 +305,17 @@ namespace TollXpertICDApiService.Controllers
                 // The id is PlazaID followed by 15 clock digits (yyMMddHHmmssfff), so PlazaID 12
                 // gives a 17-digit number. Any PlazaID up to 9222 keeps the result within Int64
                 // for Convert.ToInt64.
-                string FasTagRHID = clsCommon.PlazaID.ToString() + DateTime.Now.ToString("yyMMddHHmmssfff");
-                // clsCommon.PrevValue holds the last id issued. When two calls fall in the same
-                // millisecond, the second gets that value plus one, so an id ending in 123 becomes
-                // one ending in 124. Only the immediately previous id is compared.
-                if (clsCommon.PrevValue.Equals(FasTagRHID)) { FasTagRHID = (Convert.ToInt64(FasTagRHID) + 1).ToString(); }
-                clsCommon.PrevValue = FasTagRHID;
+                string FasTagRHID;
+                // clsCommon.PrevValue holds the last id issued, and replies are saved by concurrent
+                // tasks, so the id is read and issued under a lock. A call whose clock id is not past
+                // the last one gets that value plus one, so an id ending in 123 becomes one ending in
+                // 124, and no id is issued twice.
+                lock (IdLock)
+                {
+                    FasTagRHID = clsCommon.PlazaID.ToString() + DateTime.Now.ToString("yyMMddHHmmssfff");
+                    if (Convert.ToInt64(FasTagRHID) <= Convert.ToInt64(clsCommon.PrevValue)) { FasTagRHID = (Convert.ToInt64(clsCommon.PrevValue) + 1).ToString(); }
+                    clsCommon.PrevValue = FasTagRHID;
+                }
 
 
                 DataTable dtTags = new DataTable();

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Text;
 using Microsoft.AspNetCore.Mvc;
 using TollXpertICDApiService.Helper;
@@ -34,8 +35,8 @@ namespace TollXpertICDApiService.Controllers
             }
         }
         /// <summary>
-        /// Returns 417 on a failed signature, 400 on missing elements or parse errors, and Accepted
-        /// otherwise.
+        /// Returns 417 on a failed signature, 400 on missing elements, parse errors or a failed
+        /// save, and Accepted otherwise.
         /// </summary>
         private IActionResult SaveRespViolation(string Result)
         {
@@ -72,10 +73,9 @@ namespace TollXpertICDApiService.Controllers
                     }
                     else { IsSign = false; sElement = "Head"; }
 
-                    // Elements() never returns null, so a missing Head is what leaves IsSign false
-                    // here, and sElement keeps naming Head.
+                    // A missing Head has already cleared IsSign, and sElement keeps naming Head.
                     IEnumerable<XElement> AuditResult = xElement.Elements("AuditResults");
-                    if ((AuditResult != null) && IsSign)
+                    if (AuditResult.Any() && IsSign)
                     {
                         foreach (XElement Detail in AuditResult.Elements("Detail"))
                         {
@@ -83,10 +83,9 @@ namespace TollXpertICDApiService.Controllers
                             // throws. That ends in an Err file and a 400.
                             if (Detail.Attribute("name").Value.ToString().ToUpper().Equals("TRANSACTIONDETAILS") && IsSign)
                             {
-                                // Reads Items from every Detail under every AuditResults, not only
-                                // the current Detail. When several Items share a name, or several
-                                // TRANSACTIONDETAILS details exist, the last value read is kept.
-                                foreach (XElement Item in AuditResult.Elements("Detail").Elements("Item"))
+                                // Reads the Items of this Detail. When several Items share a name, or
+                                // several TRANSACTIONDETAILS details exist, the last value read is kept.
+                                foreach (XElement Item in Detail.Elements("Item"))
                                 {
                                     switch (Item.Attribute("name").Value.ToString().ToUpper())
                                     {
@@ -112,7 +111,7 @@ namespace TollXpertICDApiService.Controllers
                             }
                         }
                     }
-                    else if (IsSign) { IsSign = false; sElement = "VehicleDetails"; }
+                    else if (IsSign) { IsSign = false; sElement = "AuditResults"; }
 
 
                 }
@@ -125,9 +124,8 @@ namespace TollXpertICDApiService.Controllers
                 }
                 if (IsSign)
                 {
-                    // The save result is not checked, so Accepted is returned even when the
-                    // database write fails. That case is filed as DBErr instead.
-                    SaveRespViolationData(exep, Result);
+                    // A failed database write is filed as DBErr and answered 400.
+                    if (!SaveRespViolationData(exep, Result)) { return BadRequest("data not saved"); }
                 }
                 else
                 {

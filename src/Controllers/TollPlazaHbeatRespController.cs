@@ -124,9 +124,8 @@ namespace TollXpertICDApiService.Controllers
 
             if (success)
             {
-                // SaveResHBData logs and archives a database failure itself, but its result is not
-                // checked, so the caller still returns 202.
-                SaveResHBData(exep, Result);
+                // SaveResHBData logs and archives a database failure itself; the sender gets 400.
+                if (!SaveResHBData(exep, Result)) { return BadRequest("data not saved"); }
             }
             else
             {
@@ -148,7 +147,7 @@ namespace TollXpertICDApiService.Controllers
                     param.Add("PlazaID", clsCommon.PlazaID.ToString());
                     param.Add("TollRequestNo", exep.h_msgid);
                     // Turns an ISO timestamp "yyyy-MM-ddTHH:mm:ss" into "yyyy-MM-dd HH:mm:ss". A
-                    // missing ts attribute throws here, and the catch below only logs it.
+                    // missing ts attribute throws here, and the catch below logs it.
                     param.Add("ResponseTime", exep.r_ts.Replace("T", " "));
                     param.Add("RespCode", exep.r_respCode);
                     param.Add("Result", exep.r_result);

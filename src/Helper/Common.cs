@@ -84,12 +84,14 @@ namespace TollXpertICDApiService.Helper
                     var Folders = Path.Split(ConfigHelper.Config.Seperator);
                     if (Folders.Length > 0)
                     {
-                        string CurrPath = "";
+                        // An absolute path starts with an empty segment; null marks the start, so
+                        // that segment keeps the root.
+                        string CurrPath = null;
                         foreach (var Folder in Folders)
                         {
                             try
                             {
-                                CurrPath = CurrPath.Length > 0 ? CurrPath + ConfigHelper.Config.Seperator + Folder : Folder;
+                                CurrPath = CurrPath != null ? CurrPath + ConfigHelper.Config.Seperator + Folder : Folder;
                                 if (!Directory.Exists(CurrPath))
                                     Directory.CreateDirectory(CurrPath);
                             }

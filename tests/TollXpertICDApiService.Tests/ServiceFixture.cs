@@ -39,11 +39,12 @@ namespace TollXpertICDApiService.Tests
         }
 
         /// <summary>
-        /// Enveloped signature over the whole message (rsa-sha256), appended to the root.
+        /// Enveloped signature over the whole message, white space included (rsa-sha256), appended
+        /// to the root.
         /// </summary>
         public string Sign(string xml)
         {
-            XmlDocument doc = new XmlDocument();
+            XmlDocument doc = new XmlDocument { PreserveWhitespace = true };
             doc.LoadXml(xml);
             SignedXml signedXml = new SignedXml(doc) { SigningKey = BankKey };
             Reference reference = new Reference("");

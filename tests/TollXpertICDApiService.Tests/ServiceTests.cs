@@ -38,8 +38,18 @@ namespace TollXpertICDApiService.Tests
         [Fact]
         public void RespPayIsStoredThroughItsProcedure()
         {
-            Assert.Equal(HttpStatusCode.Accepted, PostSigned("api/RespPay", PayXml.Replace("{1}", "000").Replace("{2}", "000")));
+            // Signed as sent, with indentation; the log goes under the absolute Drive.
+            Assert.Equal(HttpStatusCode.Accepted, PostSigned("api/RespPay", PayXml.Replace("{1}", "000").Replace("{2}", "000").Replace("><", ">\n  <")));
             Assert.Equal("4", ServiceFixture.Query("SELECT TClassID FROM fastagresptransactiondetails WHERE CCHTRANSACTIONID = @p0 AND RequestNo = @p1", "TXN" + Id, Id));
+            Assert.NotEmpty(Directory.GetFiles(Service.Drive + "TollXpert/Log/TollXpertICDApiService/RespPay", "*.txt", SearchOption.AllDirectories));
+        }
+
+        [Fact]
+        public void RespPayWithoutVehicleDetailsIsRefused()
+        {
+            var response = Service.Post("api/RespPay", Service.Sign(string.Format(PayXml.Replace("{1}", "000").Replace("{2}", "000"), Id).Replace("<VehicleDetails>", "<Other>").Replace("</VehicleDetails>", "</Other>")));
+            Assert.Equal(HttpStatusCode.BadRequest, response.StatusCode);
+            Assert.Equal("VehicleDetails tag not found", response.Content.ReadAsStringAsync().Result);
         }
 
         [Fact]
@@ -75,6 +85,14 @@ namespace TollXpertICDApiService.Tests
             Assert.Equal(HttpStatusCode.Accepted, PostSigned("api/RespListParticipant", xml));
             Assert.Equal("Sample", ServiceFixture.Query("SELECT ShortName FROM missuerbank WHERE IssuerIIN = @p0", Id));
             Assert.Equal(1, ServiceFixture.Query("SELECT TFDStatus FROM dtsltableslist WHERE TableValue = 34"));
+        }
+
+        [Fact]
+        public void ParticipantWithoutANameIsNotAccepted()
+        {
+            string xml = "<ns2:RespListParticipant xmlns:ns2=\"http://npci.org/etc/schema/\"><Head msgId=\"L{0}\" orgId=\"NPCI\" ts=\"2026-12-15T10:00:00\"/><Txn id=\"LTX{0}\" ts=\"2026-12-15T10:00:00\" type=\"ListParticipant\"><Resp respCode=\"000\" result=\"SUCCESS\" ts=\"2026-12-15T10:00:00\"><ParticipantList><Participant issuerIin=\"{0}\"/></ParticipantList></Resp></Txn></ns2:RespListParticipant>";
+            Assert.Equal(HttpStatusCode.BadRequest, PostSigned("api/RespListParticipant", xml));
+            Assert.Null(ServiceFixture.Query("SELECT 1 FROM missuerbank WHERE IssuerIIN = @p0", Id));
         }
 
         [Fact]
