@@ -20,7 +20,7 @@ namespace TollXpertICDApiService
                  .SetBasePath(System.IO.Directory.GetCurrentDirectory())
                  .AddJsonFile("appsettings.json", optional: false)
                  .Build();
-            Int32 appPort = Convert.ToInt32(configuration.GetValue<Int32>("ServerDb:AppPort"));
+            Int32 appPort = configuration.GetValue<Int32>("ServerDb:AppPort");
 
             return Host.CreateDefaultBuilder(args).UseWindowsService().ConfigureWebHostDefaults(webBuilder =>
             {

@@ -153,7 +153,7 @@ namespace TollXpertICDApiService.Helper
                     IsSuccess = true;
                     dataTable.Clear();
                 }
-                Common.WriteLog("DiffBulkInert. Error=" + ex.ToString(), false, 2);
+                Common.WriteLog("DiffBulkInert. Error=" + ex.ToString(), false, WriteLogType.Pullerrtask);
             }
             return IsSuccess;
         }
