@@ -54,12 +54,11 @@ namespace TollXpertICDApiService.Controllers
                 // Sets isValidFlag from the signature check. The next steps archive the raw
                 // message under an IVS name before the result is acted on, so messages rejected
                 // with 417 are kept too.
-                clsCommon.VerifyXmlFile(Result.ToString(), out isValidFlag);
+                clsCommon.VerifyXmlFile(Result, out isValidFlag);
 
-                var plazaResponse = Result.ToString();
                 var _fileName = "IVS" + DateTime.Now.Ticks.ToString();
 
-                clsCommon.SaveDataToXML(_fileName, Result.ToString(), "Notification");
+                clsCommon.SaveDataToXML(_fileName, Result, "Notification");
 
                 if (isValidFlag.Equals(false))
                 {
@@ -69,7 +68,7 @@ namespace TollXpertICDApiService.Controllers
                     return StatusCode(417, "Signature Verification Failled");
                 }
 
-                var stream = new MemoryStream(Encoding.UTF8.GetBytes(plazaResponse));
+                var stream = new MemoryStream(Encoding.UTF8.GetBytes(Result));
                 var xdoc = XElement.Load(stream);
 
                 // Sections are read in the order Head, Txn, Notify, Vehicle, VehicleDetails. The
@@ -148,19 +147,19 @@ namespace TollXpertICDApiService.Controllers
                             // Names match case-insensitively. A Detail without a name or value
                             // attribute throws here, so the message is answered 400 and archived
                             // with the Err prefix.
-                            if (element.Attribute("name").Value.ToString().ToUpper().Equals("VEHICLECLASS") & isValidFlag == true)
+                            if (element.Attribute("name").Value.ToUpper().Equals("VEHICLECLASS") & isValidFlag == true)
                                 exxData.v_VEHICLECLASS = element.Attribute("value").Value;
 
-                            if (element.Attribute("name").Value.ToString().ToUpper().Equals("REGNUMBER") & isValidFlag == true)
+                            if (element.Attribute("name").Value.ToUpper().Equals("REGNUMBER") & isValidFlag == true)
                                 exxData.v_REGNUMBER = element.Attribute("value").Value;
 
-                            if (element.Attribute("name").Value.ToString().ToUpper().Equals("COMVEHICLE") & isValidFlag == true)
+                            if (element.Attribute("name").Value.ToUpper().Equals("COMVEHICLE") & isValidFlag == true)
                                 exxData.v_COMVEHICLE = element.Attribute("value").Value;
 
-                            if (element.Attribute("name").Value.ToString().ToUpper().Equals("TOLLFARE") & isValidFlag == true)
+                            if (element.Attribute("name").Value.ToUpper().Equals("TOLLFARE") & isValidFlag == true)
                                 exxData.v_TollFare = element.Attribute("value").Value;
 
-                            if (element.Attribute("name").Value.ToString().ToUpper().Equals("FARETYPE") & isValidFlag == true)
+                            if (element.Attribute("name").Value.ToUpper().Equals("FARETYPE") & isValidFlag == true)
                                 exxData.v_TollFareType = element.Attribute("value").Value;
                         }
                     }

@@ -49,12 +49,11 @@ namespace TollXpertICDApiService.Controllers
                 Common.WriteLog("Receive Response", true, 6);
                 // The raw message is archived under an IVS name before the signature result is
                 // acted on, so messages rejected with 417 are kept too.
-                clsCommon.VerifyXmlFile(Result.ToString(), out isValidFlag);
+                clsCommon.VerifyXmlFile(Result, out isValidFlag);
 
-                var plazaResponse = Result.ToString();
                 var _fileName = "IVS" + DateTime.Now.Ticks.ToString();
 
-                clsCommon.SaveDataToXML(_fileName, Result.ToString(), "RespCash");
+                clsCommon.SaveDataToXML(_fileName, Result, "RespCash");
 
                 if (isValidFlag.Equals(false))
                 {
@@ -62,7 +61,7 @@ namespace TollXpertICDApiService.Controllers
                     return this.StatusCode(417, "Signature Verification Failled");
                 }
 
-                var stream = new MemoryStream(System.Text.Encoding.UTF8.GetBytes(plazaResponse));
+                var stream = new MemoryStream(System.Text.Encoding.UTF8.GetBytes(Result));
                 var xdoc = System.Xml.Linq.XElement.Load(stream);
 
                 // Sections are read in the order Head, Txn, Resp, Ref, Vehicle, VehicleDetails.
@@ -156,10 +155,10 @@ namespace TollXpertICDApiService.Controllers
                         // name or value attribute throws, and the message is answered 400.
                         foreach (XElement element in vehicleDetail.Elements("Detail"))
                         {
-                            if (element.Attribute("name").Value.ToString().ToUpper().Equals("VEHICLECLASS") & isValidFlag == true)
+                            if (element.Attribute("name").Value.ToUpper().Equals("VEHICLECLASS") & isValidFlag == true)
                                 exxData.v_VEHICLECLASS = element.Attribute("value").Value;
 
-                            if (element.Attribute("name").Value.ToString().ToUpper().Equals("REGNUMBER") & isValidFlag == true)
+                            if (element.Attribute("name").Value.ToUpper().Equals("REGNUMBER") & isValidFlag == true)
                                 exxData.v_REGNUMBER = element.Attribute("value").Value;
                         }
                     }

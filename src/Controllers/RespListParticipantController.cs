@@ -50,14 +50,13 @@ namespace TollXpertICDApiService.Controllers
             try
             {
                 Common.WriteLog("Receive Response", true, 8);
-                clsCommon.VerifyXmlFile(Result.ToString(), out isValidFlag);
+                clsCommon.VerifyXmlFile(Result, out isValidFlag);
 
-                var plazaResponse = Result.ToString();
                 var _fileName = "IVS" + DateTime.Now.Ticks.ToString();
 
                 // Every message is archived under an IVS name before the signature result is acted
                 // on.
-                clsCommon.SaveDataToXML(_fileName, Result.ToString(), "ListParticipant");
+                clsCommon.SaveDataToXML(_fileName, Result, "ListParticipant");
 
                 if (isValidFlag.Equals(false))
                 {
@@ -65,7 +64,7 @@ namespace TollXpertICDApiService.Controllers
                     return StatusCode(417, "Signature Verification Failled");
                 }
 
-                var stream = new MemoryStream(Encoding.UTF8.GetBytes(plazaResponse));
+                var stream = new MemoryStream(Encoding.UTF8.GetBytes(Result));
                 var xdoc = XElement.Load(stream);
 
                 var Head = xdoc.Element("Head");

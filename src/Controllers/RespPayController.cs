@@ -44,8 +44,7 @@ namespace TollXpertICDApiService.Controllers
                 // Only the root element is passed on, so any XML declaration in the body is
                 // dropped. Signature checking and archiving both work on this string.
                 string xmlResult = xmlDoc.DocumentElement.OuterXml;
-                IActionResult obj = SaveResposePay(xmlResult);
-                return obj;
+                return SaveResposePay(xmlResult);
             }
             catch (Exception ex)
             {
@@ -75,18 +74,17 @@ namespace TollXpertICDApiService.Controllers
 
                 // The payload is archived before the signature result is checked, so rejected
                 // bodies are also kept under an "IVS" file name.
-                clsCommon.VerifyXmlFile(Result.ToString(), out IsValidFile);
+                clsCommon.VerifyXmlFile(Result, out IsValidFile);
 
-                string xmlData = Result.ToString();
                 string Error = "IVS" + DateTime.Now.Ticks.ToString();
-                clsCommon.SaveDataToXML(Error, Result.ToString(), "RespPay");
+                clsCommon.SaveDataToXML(Error, Result, "RespPay");
                 if (IsValidFile.Equals(false))
                 {
                     Common.WriteLog("Signature Verification Failled." + Error, false, 0);
                     return StatusCode(417, "Signature Verification Failled");
                 }
 
-                MemoryStream stream = new MemoryStream(Encoding.UTF8.GetBytes(xmlData));
+                MemoryStream stream = new MemoryStream(Encoding.UTF8.GetBytes(Result));
                 XElement pdoc = XElement.Load(stream);
 
                 //Head
@@ -217,17 +215,17 @@ namespace TollXpertICDApiService.Controllers
                             // Names are matched without regard to case. If a name repeats, the
                             // last Detail element wins. A Detail without name or value attributes
                             // throws.
-                            if (item.Attribute("name").Value.ToString().ToUpper().Equals("VEHICLECLASS") & IsValidFile)
+                            if (item.Attribute("name").Value.ToUpper().Equals("VEHICLECLASS") & IsValidFile)
                             {
                                 exep.v_VEHICLECLASS = item.Attribute("value").Value;
                             }
 
-                            if (item.Attribute("name").Value.ToString().ToUpper().Equals("REGNUMBER") & IsValidFile)
+                            if (item.Attribute("name").Value.ToUpper().Equals("REGNUMBER") & IsValidFile)
                             {
                                 exep.v_REGNUMBER = item.Attribute("value").Value;
                             }
 
-                            if (item.Attribute("name").Value.ToString().ToUpper().Equals("COMVEHICLE") & IsValidFile)
+                            if (item.Attribute("name").Value.ToUpper().Equals("COMVEHICLE") & IsValidFile)
                             {
                                 exep.v_COMVEHICLE = item.Attribute("value").Value;
                             }

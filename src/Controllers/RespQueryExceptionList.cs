@@ -32,8 +32,7 @@ namespace TollXpertICDApiService.Controllers
                     Result = sr.ReadToEndAsync().Result;
                 }
 
-                IActionResult Iact = SaveRespQueryException(Result);
-                return Iact;
+                return SaveRespQueryException(Result);
             }
             catch (Exception ex)
             {
@@ -56,9 +55,7 @@ namespace TollXpertICDApiService.Controllers
                 {
                     Result = sr.ReadToEndAsync().Result;
                 }
-                IActionResult Iact = SaveRespQueryException(Result);
-
-                return Iact;
+                return SaveRespQueryException(Result);
 
             }
             catch (Exception ex)
@@ -86,8 +83,7 @@ namespace TollXpertICDApiService.Controllers
                     }
                     Common.WriteLog("Receive Response", true, WriteLogType.Pullerrtask);
 
-                    clsCommon.VerifyXmlFile(Result.ToString(), out IsSign);
-                    string sResult = Result.ToString();
+                    clsCommon.VerifyXmlFile(Result, out IsSign);
                     if (IsSign.Equals(false))
                     {
                         Common.WriteLog("Signature Verification Failled.", false, WriteLogType.Pullerrtask);
@@ -96,7 +92,7 @@ namespace TollXpertICDApiService.Controllers
                         return StatusCode(417, "Signature Verification Failled");
                     }
 
-                    MemoryStream m = new MemoryStream(Encoding.UTF8.GetBytes(sResult));
+                    MemoryStream m = new MemoryStream(Encoding.UTF8.GetBytes(Result));
                     var xElement = XElement.Load(m);
 
                     XElement xHeader = xElement.Element("Head");
@@ -107,7 +103,7 @@ namespace TollXpertICDApiService.Controllers
                         clsExep.h_ts = (string)xHeader.Attribute("ts");
                         // The raw reply is filed only once Head is read. Its name is msgId plus
                         // the current millisecond (000-999).
-                        clsCommon.SaveDataToXML(clsExep.h_msgid + "_" + DateTime.Now.ToString("fff"), Result.ToString(), "RespQueryException");
+                        clsCommon.SaveDataToXML(clsExep.h_msgid + "_" + DateTime.Now.ToString("fff"), Result, "RespQueryException");
                     }
                     else
                     {
@@ -193,7 +189,7 @@ namespace TollXpertICDApiService.Controllers
                             // This task is not awaited. The caller gets Accepted before any tag
                             // row is stored, and failures inside it are only logged. The deferred
                             // query above is first enumerated in this task.
-                            System.Threading.Tasks.Task T = Task.Run(() =>
+                            Task.Run(() =>
                             {
                                 ExtractQueryExeption(Result, clsExep, exceptions);
                             });

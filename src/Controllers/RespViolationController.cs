@@ -25,8 +25,7 @@ namespace TollXpertICDApiService.Controllers
                 {
                     Result = sr.ReadToEndAsync().Result;
                 }
-                IActionResult Iact = SaveRespViolation(Result);
-                return Iact;
+                return SaveRespViolation(Result);
             }
             catch (Exception ex)
             {
@@ -49,19 +48,18 @@ namespace TollXpertICDApiService.Controllers
                 try
                 {
                     Common.WriteLog("Receive Response", true, WriteLogType.Violation);
-                    clsCommon.VerifyXmlFile(Result.ToString(), out IsSign);
-                    string sResult = Result.ToString();
+                    clsCommon.VerifyXmlFile(Result, out IsSign);
                     var _ErrFilePrefix = "IVS" + DateTime.Now.Ticks.ToString();
                     // Every reply is filed under an IVS prefix before its signature is checked, so
                     // rejected bodies are kept as well.
-                    clsCommon.SaveDataToXML(_ErrFilePrefix, Result.ToString(), "RespViolation");
+                    clsCommon.SaveDataToXML(_ErrFilePrefix, Result, "RespViolation");
 
                     if (IsSign.Equals(false))
                     {
                         Common.WriteLog("VerifyXmlFile() Signature Verification Failled." + _ErrFilePrefix, false, WriteLogType.Violation);
                         return StatusCode(417, "Signature Verification Failled");
                     }
-                    System.IO.MemoryStream m = new System.IO.MemoryStream(System.Text.Encoding.UTF8.GetBytes(sResult));
+                    System.IO.MemoryStream m = new System.IO.MemoryStream(System.Text.Encoding.UTF8.GetBytes(Result));
                     var xElement = XElement.Load(m);
 
                     XElement xHeader = xElement.Element("Head");
@@ -81,13 +79,13 @@ namespace TollXpertICDApiService.Controllers
                         {
                             // A Detail without a name attribute, or an Item without name or value,
                             // throws. That ends in an Err file and a 400.
-                            if (Detail.Attribute("name").Value.ToString().ToUpper().Equals("TRANSACTIONDETAILS") && IsSign)
+                            if (Detail.Attribute("name").Value.ToUpper().Equals("TRANSACTIONDETAILS") && IsSign)
                             {
                                 // Reads the Items of this Detail. When several Items share a name, or
                                 // several TRANSACTIONDETAILS details exist, the last value read is kept.
                                 foreach (XElement Item in Detail.Elements("Item"))
                                 {
-                                    switch (Item.Attribute("name").Value.ToString().ToUpper())
+                                    switch (Item.Attribute("name").Value.ToUpper())
                                     {
                                         case "LANEID": exep.d_LaneId = Item.Attribute("value").Value; break;
                                         case "AVC": exep.d_AVC = Item.Attribute("value").Value; break;
@@ -100,12 +98,12 @@ namespace TollXpertICDApiService.Controllers
                                 }
                             }
 
-                            if (Detail.Attribute("name").Value.ToString().ToUpper().Equals("RESPCODE") && IsSign)
+                            if (Detail.Attribute("name").Value.ToUpper().Equals("RESPCODE") && IsSign)
                             {
                                 exep.d_RespCode = Detail.Attribute("value").Value;
                             }
 
-                            if (Detail.Attribute("name").Value.ToString().ToUpper().Equals("IMAGEREVIEWRESULT") && IsSign)
+                            if (Detail.Attribute("name").Value.ToUpper().Equals("IMAGEREVIEWRESULT") && IsSign)
                             {
                                 exep.d_ImageReviewResult = Detail.Attribute("value").Value;
                             }

@@ -48,12 +48,11 @@ namespace TollXpertICDApiService.Controllers
             try
             {
                 TollXpertICDApiService.Helper.Common.WriteLog("Receive Response", true);
-                clsCommon.VerifyXmlFile(Result.ToString(), out success);
-                string resp2 = Result.ToString();
+                clsCommon.VerifyXmlFile(Result, out success);
                 string TagNo = "IVS" + System.DateTime.Now.Ticks.ToString();
                 // The raw body is archived before the signature result is acted on, so rejected
                 // replies are kept on disk too.
-                clsCommon.SaveDataToXML(TagNo, Result.ToString(), "HeartBeat");
+                clsCommon.SaveDataToXML(TagNo, Result, "HeartBeat");
                 if (success.Equals(false))
                 {
                     TollXpertICDApiService.Helper.Common.WriteLog("Signature Verification Failled." + TagNo);
@@ -61,7 +60,7 @@ namespace TollXpertICDApiService.Controllers
                     // replies for malformed XML.
                     return StatusCode(417, "Signature Verification Failled");
                 }
-                MemoryStream memStream = new MemoryStream(Encoding.UTF8.GetBytes(resp2));
+                MemoryStream memStream = new MemoryStream(Encoding.UTF8.GetBytes(Result));
                 XElement xEle = XElement.Load(memStream);
                 XElement hEle = xEle.Element("Head");
                 // success is always true here, because a failed signature returned above, so only
