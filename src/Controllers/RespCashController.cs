@@ -96,15 +96,15 @@ namespace TollXpertICDApiService.Controllers
 
                 if (isValidFlag)
                 {
-                    var Notify = xdoc.Element("Resp");
-                    if (Notify != null & isValidFlag == true)
+                    var Resp = xdoc.Element("Resp");
+                    if (Resp != null & isValidFlag == true)
                     {
                         // The fare type comes from a Resp attribute here, not from a Detail
                         // element.
-                        exxData.n_tollzoneId = (string)Notify.Attribute("plazaId");
-                        exxData.v_RespCode = (string)Notify.Attribute("respCode");
-                        exxData.v_Result = (string)Notify.Attribute("result");
-                        exxData.v_TollFareType = (string)Notify.Attribute("FareType");
+                        exxData.n_tollzoneId = (string)Resp.Attribute("plazaId");
+                        exxData.v_RespCode = (string)Resp.Attribute("respCode");
+                        exxData.v_Result = (string)Resp.Attribute("result");
+                        exxData.v_TollFareType = (string)Resp.Attribute("FareType");
                     }
                     else
                     {
@@ -117,10 +117,10 @@ namespace TollXpertICDApiService.Controllers
                 {
                     // The fare is taken from the first Ref under Resp. A message without a Ref is
                     // rejected.
-                    var vehicle = xdoc.Elements("Resp").Descendants("Ref").FirstOrDefault();
-                    if (vehicle != null & isValidFlag == true)
+                    var Ref = xdoc.Elements("Resp").Descendants("Ref").FirstOrDefault();
+                    if (Ref != null & isValidFlag == true)
                     {
-                        exxData.v_TollFare = (string)vehicle.Attribute("TollFare");
+                        exxData.v_TollFare = (string)Ref.Attribute("TollFare");
                     }
                     else
                     {

@@ -49,13 +49,13 @@ namespace TollXpertICDApiService.Controllers
             {
                 TollXpertICDApiService.Helper.Common.WriteLog("Receive Response", true);
                 clsCommon.VerifyXmlFile(Result, out success);
-                string TagNo = "IVS" + System.DateTime.Now.Ticks.ToString();
+                string FileName = "IVS" + System.DateTime.Now.Ticks.ToString();
                 // The raw body is archived before the signature result is acted on, so rejected
                 // replies are kept on disk too.
-                clsCommon.SaveDataToXML(TagNo, Result, "HeartBeat");
+                clsCommon.SaveDataToXML(FileName, Result, "HeartBeat");
                 if (success.Equals(false))
                 {
-                    TollXpertICDApiService.Helper.Common.WriteLog("Signature Verification Failled." + TagNo);
+                    TollXpertICDApiService.Helper.Common.WriteLog("Signature Verification Failled." + FileName);
                     // A failed signature check answers 417, which sets it apart from the 400
                     // replies for malformed XML.
                     return StatusCode(417, "Signature Verification Failled");
@@ -115,9 +115,9 @@ namespace TollXpertICDApiService.Controllers
             {
                 // If the exception comes before Txn is read, t_id is empty and the current tick
                 // count names the file.
-                string FileNami = string.IsNullOrEmpty(exep.t_id) ? System.DateTime.Now.Ticks.ToString() : exep.t_id;
-                TollXpertICDApiService.Helper.Common.WriteLog("SaveRespHeartBeat() " + exp.Message + ", Err" + FileNami);
-                clsCommon.SaveDataToXML("Err" + FileNami, Result, "HeartBeat");
+                string FileName = string.IsNullOrEmpty(exep.t_id) ? System.DateTime.Now.Ticks.ToString() : exep.t_id;
+                TollXpertICDApiService.Helper.Common.WriteLog("SaveRespHeartBeat() " + exp.Message + ", Err" + FileName);
+                clsCommon.SaveDataToXML("Err" + FileName, Result, "HeartBeat");
                 return BadRequest(exp.Message);
             }
 
@@ -128,9 +128,9 @@ namespace TollXpertICDApiService.Controllers
             }
             else
             {
-                string TagNo = string.IsNullOrEmpty(exep.t_id) ? System.DateTime.Now.Ticks.ToString() : exep.t_id;
-                TollXpertICDApiService.Helper.Common.WriteLog("SaveRespHeartBeat() " + TagName + " xml tag not found, IVT" + TagNo);
-                clsCommon.SaveDataToXML("IVT" + TagNo, Result, "HeartBeat");
+                string FileName = string.IsNullOrEmpty(exep.t_id) ? System.DateTime.Now.Ticks.ToString() : exep.t_id;
+                TollXpertICDApiService.Helper.Common.WriteLog("SaveRespHeartBeat() " + TagName + " xml tag not found, IVT" + FileName);
+                clsCommon.SaveDataToXML("IVT" + FileName, Result, "HeartBeat");
                 return BadRequest(TagName + " xml tag not found");
             }
 
@@ -162,9 +162,9 @@ namespace TollXpertICDApiService.Controllers
                     }
                     else
                     {
-                        string TagNo = string.IsNullOrEmpty(exep.t_id) ? System.DateTime.Now.Ticks.ToString() : exep.t_id;
-                        TollXpertICDApiService.Helper.Common.WriteLog("SaveResHBData()" + "DBErr" + TagNo);
-                        clsCommon.SaveDataToXML("DBErr" + TagNo, Result, "HeartBeat");
+                        string FileName = string.IsNullOrEmpty(exep.t_id) ? System.DateTime.Now.Ticks.ToString() : exep.t_id;
+                        TollXpertICDApiService.Helper.Common.WriteLog("SaveResHBData()" + "DBErr" + FileName);
+                        clsCommon.SaveDataToXML("DBErr" + FileName, Result, "HeartBeat");
                     }
                 }
                 catch (Exception exp)
