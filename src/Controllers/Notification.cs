@@ -7,8 +7,6 @@ using System.Xml.Linq;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
 using TollXpertICDApiService.Helper;
-using IO = System.IO;
-using Q = System.Xml.Linq;
 
 namespace TollXpertICDApiService.Controllers
 {
